@@ -19,6 +19,7 @@ namespace KNmRevldBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRevldWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmRevldWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmRevldWCF/AS_GetParams", ReplyAction="http://kactus/IKNmRevldWCF/AS_GetParamsResponse")]
