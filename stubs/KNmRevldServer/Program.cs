@@ -152,7 +152,7 @@ namespace KNmRevldServer
                 Console.WriteLine($"{name}({string.Join(", ", args.Select(Format))}) -> {Format(result)}");
                 reply = Message.CreateMessage(request.Version, action + "Response", new ReplyWriter(method, result, args));
             }
-            catch (TargetInvocationException ex) when (ex.InnerException is FaultException)
+            catch (TargetInvocationException ex)
             {
                 Console.WriteLine($"{name}: falla: {ex.InnerException.Message}");
                 reply = Message.CreateMessage(request.Version, new FaultCode("Sender"), ex.InnerException.Message, "http://www.w3.org/2005/08/addressing/soap/fault");
