@@ -42,9 +42,8 @@ namespace KNmRevldBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                var strRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                return strRetorno == null ? System.DBNull.Value : strRetorno;
+                // No retry: the server may already have applied the delta.
+                throw new COMException(ex.GetType().FullName + Message);
             }
             #endregion
             catch (Exception ex)
@@ -506,13 +505,8 @@ namespace KNmRevldBD
             }
             catch (TimeoutException ex)
             {
-                InicializaServer();
-                object[] laux = (object[])pDataIN;
-                object[] d_out;
-                int resultado = com.EjecutarSQL(laux, out d_out, out pStError);
-                pDataOUT = d_out;
-                return resultado;
-                
+                // No retry: the server may already have executed the statement.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             #endregion
             catch (Exception ex)
@@ -614,6 +608,8 @@ namespace KNmRevldBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // Release the channel being replaced, which a reconnect finds faulted or dropped.
+            (com as IClientChannel)?.Abort();
             // Keep both values so InicializaServer can build the same channel again.
             com = new ServiceWrapper<IKNmRevldWCF>(valueA, valueB).Channel;
         }
@@ -634,7 +630,18 @@ namespace KNmRevldBD
                 }
                 else
                 {
-                    channel.Close();
+                    try
+                    {
+                        channel.Close();
+                    }
+                    catch (CommunicationException)
+                    {
+                        channel.Abort();
+                    }
+                    catch (TimeoutException)
+                    {
+                        channel.Abort();
+                    }
                 }
             }
         }

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using System.Threading;
 using KNmRevldBD;
 using Xunit;
@@ -62,6 +64,15 @@ namespace KNmRevldBD.Tests
             object records = server.AS_GetRecords("escritura", -1, out int count, 0, "", ref parameters, ref owner);
             Assert.Equal(new object[] { "Ana", 7, "insert" }, records);
             Assert.Equal(3, count);
+            // The server holds the call past the timeout and then applies it: the delta is not sent again.
+            object providers = typeof(KNmRevldServer.Program).Assembly.GetType("KNmRevldServer.Service").GetField("providers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var busy = new Thread(() => { lock (providers) { Thread.Sleep(3000); } });
+            busy.Start();
+            Thread.Sleep(200);
+            ((IContextChannel)typeof(KNmRevld).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server)).OperationTimeout = TimeSpan.FromMilliseconds(300);
+            Assert.Throws<COMException>(() => server.AS_ApplyUpdates("lenta", new object[] { "Eva" }, 0, out _, ref owner));
+            busy.Join();
+            Assert.Equal(new object[] { "Eva" }, server.AS_GetRecords("lenta", -1, out _, 0, "", ref parameters, ref owner));
         }
 
         [Fact]
