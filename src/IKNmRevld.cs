@@ -8,9 +8,9 @@ namespace KNmRevldBD
     {
         /// <summary>
         /// Call this first: every other member goes through the channel it creates, and a reconnect
-        /// reuses the two values given here.
+        /// reuses the host and port given here.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
         int Generic(object pDataIN, out object pDataOUT);

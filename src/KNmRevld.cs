@@ -264,7 +264,7 @@ namespace KNmRevldBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA, g_valueB;
+        string g_host, g_port;
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -595,7 +595,7 @@ namespace KNmRevldBD
         private void InicializaServer()
         {
             // Before Set_Appserver has been called, both values are null.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Rebuild the channel from the stored address values, then replay the last login
             // input, because the new session starts without a login. A result of 1 counts as a
             // failed login. A communication or timeout error here is not thrown: ProgramLogin
@@ -604,14 +604,14 @@ namespace KNmRevldBD
         }
 
         //Server
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             // Release the channel being replaced, which a reconnect finds faulted or dropped.
             (com as IClientChannel)?.Abort();
             // Keep both values so InicializaServer can build the same channel again.
-            com = new ServiceWrapper<IKNmRevldWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmRevldWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
