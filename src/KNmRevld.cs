@@ -21,9 +21,9 @@ namespace KNmRevldBD
         {
             try
             {
-                var strRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
                 // Map a null result to DBNull so the COM caller gets Null rather than Empty.
-                return strRetorno == null ? System.DBNull.Value : strRetorno;
+                return retorno == null ? System.DBNull.Value : retorno;
             }
             catch (FaultException ex)
             {
@@ -36,8 +36,8 @@ namespace KNmRevldBD
                 // caught by the sibling clauses, so a second failure reaches the COM caller as a
                 // raw .NET exception.
                 InicializaServer();
-                var strRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                return strRetorno == null ? System.DBNull.Value : strRetorno;
+                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+                return retorno == null ? System.DBNull.Value : retorno;
 
             }
             catch (TimeoutException ex)
@@ -115,20 +115,20 @@ namespace KNmRevldBD
         public object AS_DataRequest(string ProviderName, object Data)
         {
 
-            object[] strData;
+            object[] arrData;
             // Any value other than DBNull must be an object array. Anything else fails the cast
             // here, outside the try block, and is not wrapped as a COMException.
             if (!(Data is System.DBNull))
             {
-                strData = (object[])Data;
+                arrData = (object[])Data;
             }
             else
             {
-                strData = new object[1] { "" };
+                arrData = new object[1] { "" };
             }
             try
             {
-                return com.AS_DataRequest(ProviderName, strData);
+                return com.AS_DataRequest(ProviderName, arrData);
 
             }
             catch (FaultException ex)
@@ -139,7 +139,7 @@ namespace KNmRevldBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, strData);
+                return com.AS_DataRequest(ProviderName, arrData);
             }
             catch (TimeoutException ex)
             {
@@ -275,9 +275,9 @@ namespace KNmRevldBD
                 // even if this login fails.
                 g_data_in = p_data_in;
                 object[] laux = (object[])p_data_in;
-                object[] storeInfo;
-                resultado = com.ProgramLogin(laux, out storeInfo, out p_txtError);
-                p_data_out = storeInfo;
+                object[] d_out;
+                resultado = com.ProgramLogin(laux, out d_out, out p_txtError);
+                p_data_out = d_out;
 
                 return resultado;
             }
@@ -322,9 +322,9 @@ namespace KNmRevldBD
             }
             try
             {
-                object[] storeInfo;
-                resultado = com.Generic(laux, out storeInfo);
-                pDataOUT = storeInfo;
+                object[] d_out;
+                resultado = com.Generic(laux, out d_out);
+                pDataOUT = d_out;
 
                 return resultado;
             }
