@@ -21,9 +21,9 @@ namespace KNmRevldBD
         {
             try
             {
-                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
+                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // Map a null result to DBNull so the COM caller gets Null rather than Empty.
-                return retorno == null ? System.DBNull.Value : retorno;
+                return retorno == null ? DBNull.Value : retorno;
             }
             catch (FaultException ex)
             {
@@ -36,8 +36,8 @@ namespace KNmRevldBD
                 // caught by the sibling clauses, so a second failure reaches the COM caller as a
                 // raw .NET exception.
                 InicializaServer();
-                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out  ErrorCount, ref OwnerData);
-                return retorno == null ? System.DBNull.Value : retorno;
+                var retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return retorno == null ? DBNull.Value : retorno;
 
             }
             catch (TimeoutException ex)
@@ -118,7 +118,7 @@ namespace KNmRevldBD
             object[] arrData;
             // Any value other than DBNull must be an object array. Anything else fails the cast
             // here, outside the try block, and is not wrapped as a COMException.
-            if (!(Data is System.DBNull))
+            if (!(Data is DBNull))
             {
                 arrData = (object[])Data;
             }
@@ -268,7 +268,6 @@ namespace KNmRevldBD
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
-            int resultado = 0;
             try
             {
                 // Store the input before the call so a later reconnect can log in again with it,
@@ -276,7 +275,7 @@ namespace KNmRevldBD
                 g_data_in = p_data_in;
                 object[] laux = (object[])p_data_in;
                 object[] d_out;
-                resultado = com.ProgramLogin(laux, out d_out, out p_txtError);
+                int resultado = com.ProgramLogin(laux, out d_out, out p_txtError);
                 p_data_out = d_out;
 
                 return resultado;
@@ -291,13 +290,13 @@ namespace KNmRevldBD
                 // text instead of throwing. InicializaServer relies on this, so a reconnect that
                 // cannot log in does not fail on its own.
                 p_data_out = 0;
-                p_txtError = ex.Message;;
+                p_txtError = ex.Message;
                 return 0;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
-                p_txtError = ex.Message ;
+                p_txtError = ex.Message;
                 return 0;
             }
             catch (Exception ex)
@@ -309,10 +308,9 @@ namespace KNmRevldBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            int resultado = 0;
             object[] laux;
             // COM Null is sent as a one-element array holding an empty string.
-            if (pDataIN is System.DBNull)
+            if (pDataIN is DBNull)
             {
                 laux = new object[1] { "" };
             }
@@ -323,7 +321,7 @@ namespace KNmRevldBD
             try
             {
                 object[] d_out;
-                resultado = com.Generic(laux, out d_out);
+                int resultado = com.Generic(laux, out d_out);
                 pDataOUT = d_out;
 
                 return resultado;
@@ -431,8 +429,7 @@ namespace KNmRevldBD
             try
             {
                 object[] laux = (object[])pDataIN;
-                int resultado = com.GenerarRMT(laux);
-                return resultado;
+                return com.GenerarRMT(laux);
             }
             catch (FaultException ex)
             {
